@@ -13,7 +13,7 @@ namespace DaltaRix.Controllers
         // GET: CoverPage
         public ActionResult Index()
         {
-            List <CoverPage> coverPages = RequestHelper.Execute_GARTEVIO<List<CoverPage>>(GARTEVIO.URL.CoverPage);
+            List <CoverPage> coverPages = RequestHelper.Execute_GARTEVIO<List<CoverPage>>(GARTEVIO.URL.CoverPage, null);
             return View(coverPages);
         }
 

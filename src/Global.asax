@@ -1,0 +1,1 @@
+<%@ Application Inherits="DaltaRix.MvcApplication" Language="C#" %>

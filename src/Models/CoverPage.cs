@@ -1,0 +1,7 @@
+namespace DaltaRix.Models
+{
+    public class CoverPage
+    {
+        public string Name { get; set; }
+    }
+}

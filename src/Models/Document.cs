@@ -1,0 +1,8 @@
+namespace DaltaRix.Models
+{
+    public class Document
+    {
+        public string Name { get; set; }
+        public bool IsMerge { get; set; }
+    }
+}
