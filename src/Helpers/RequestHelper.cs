@@ -85,6 +85,14 @@ namespace DaltaRix.Helpers
                     _log.Info("[Response]: " + JsonConvert.SerializeObject(response.Content));
                 }
 
+                // An expired or refused token is dropped, and reaches the caller, which sends the user
+                // to sign in again.
+                if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    HttpContext.Current.Session["Token"] = null;
+                    throw new UnauthorizedAccessException(response.StatusDescription);
+                }
+
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     throw new Exception(response.Content);
@@ -117,7 +125,7 @@ namespace DaltaRix.Helpers
                     result = (T)(object)response;
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is UnauthorizedAccessException))
             {
                 _log.Error(e);
             }
