@@ -40,7 +40,7 @@ namespace DaltaRix.Controllers
             {
                 MessageID = id,
             };
-            var messages = RequestHelper.Execute_GARTEVIO<Message.Response>(GARTEVIO.URL.Message, request);
+            var messages = RequestHelper.Execute_GARTEVIO<Message.Response>(GARTEVIO.URL.Message, request) ?? new Message.Response();
             var thumbnailImgUrl = ConfigurationManager.AppSettings["GARTEVIO:thumbnailImgUrl"];
             messages.ImageUrl = thumbnailImgUrl + "api/message/image?messageID=" + id + "&xsactSeq=1&width=200";
 
