@@ -40,7 +40,7 @@ async Task<JsonNode> Job(HttpContext c)
     var job = JsonNode.Parse(await new StreamReader(c.Request.Body).ReadToEndAsync());
     return (string)job["ApiKey"] == (string)data["mfp"]["apiKey"] ? job : null;
 }
-string JobID() => Guid.NewGuid().ToString("N");
+string NewId() => Guid.NewGuid().ToString("N");
 
 app.Use(async (c, next) =>
 {
@@ -79,7 +79,7 @@ app.MapPost("/OAuth/Token", (HttpContext c) =>
     {
         return Results.BadRequest(new { error = "invalid_grant" });
     }
-    var token = Guid.NewGuid().ToString("N");
+    var token = NewId();
     var lifetime = (int?)user["TokenLifetime"] ?? 3600;
     tokens[token] = (user, DateTime.Now.AddSeconds(lifetime));
     return Results.Json(new { access_token = token, token_type = "bearer", expires_in = lifetime });
@@ -108,7 +108,7 @@ app.MapPost("/api/upload", (HttpContext c) =>
     {
         return Error("The file is empty.");
     }
-    var name = Guid.NewGuid().ToString("N") + Path.GetExtension(file.FileName);
+    var name = NewId() + Path.GetExtension(file.FileName);
     using var stream = new MemoryStream();
     file.CopyTo(stream);
     uploads[name] = stream.ToArray();
@@ -124,7 +124,7 @@ app.MapPost("/api/message/send", async (HttpContext c) =>
     {
         return Error("A message needs recipients and an uploaded file.");
     }
-    var id = Guid.NewGuid().ToString("N");
+    var id = NewId();
     var sender = new[] { message["FaxOptions"]?["DisplayName"], message["Sender"]?["DisplayName"] }.Select(n => (string)n).FirstOrDefault(n => !string.IsNullOrEmpty(n));
     foreach (var user in users.Where(u => recipients.Any(r => Digits(r["Address"]) == Digits(u["Fax"]))))
     {
@@ -152,7 +152,7 @@ app.MapPost("/mfpscan/ExecuteJob", async (HttpContext c) =>
     }
     var form = new MultipartFormDataContent { { new ByteArrayContent(File.ReadAllBytes("glass.pdf")), "file", (string)job["FileName"] } };
     var answer = await http.PostAsync((string)job["UploadUrl"], form);
-    return answer.IsSuccessStatusCode ? Results.Json(new { JobID = JobID() }) : Results.StatusCode(502);
+    return answer.IsSuccessStatusCode ? Results.Json(new { JobID = NewId() }) : Results.StatusCode(502);
 });
 app.MapPost("/mfpprint/ExecuteJob", async (HttpContext c) =>
 {
@@ -169,7 +169,7 @@ app.MapPost("/mfpprint/ExecuteJob", async (HttpContext c) =>
     }
     Directory.CreateDirectory("printed");
     File.WriteAllBytes(Path.Combine("printed", Path.GetFileName(url.LocalPath)), bytes);
-    return Results.Json(new { JobID = JobID() });
+    return Results.Json(new { JobID = NewId() });
 });
 
 app.Run();
