@@ -29,6 +29,13 @@ namespace DaltaRix.Tests
         }
 
         [Fact]
+        public void SaveReturnsOnlyToAPageOfTheApp()
+        {
+            Assert.Equal("/", Save("", "", "ReturnUrl", Client.Stub + "api/document/coverpage").Path);
+            Assert.Equal("/", _client.Post("/Home/Save").Path);
+        }
+
+        [Fact]
         public void FaxOptionsAreSavedOnlyWithAGoodDate()
         {
             Assert.Contains("value=\"Alice Ng\"", _client.Get("/FaxOptions").Body);

@@ -75,7 +75,7 @@ namespace DaltaRix.Controllers
 				
 				return RedirectToAction("Scan", "Mfp");
             }
-			return Redirect(home.ReturnUrl);
+			return Redirect(Url.IsLocalUrl(home.ReturnUrl) ? home.ReturnUrl : Url.Action("Index", "Home"));
         }
 
 		[Route("FaxOptions")]
