@@ -60,6 +60,14 @@ namespace DaltaRix.Tests
         }
 
         [Fact]
+        public void UploadKeepsOnlyAFileOfTheScanFormat()
+        {
+            new HttpClient().PostAsync(Client.App + "/Mfp/UploadFile", new MultipartFormDataContent { { new StringContent("note"), "file", "note.txt" } }).Wait();
+
+            Assert.False(File.Exists(Path.Combine(AppFixture.Root, "src", "Temp", "note.txt")));
+        }
+
+        [Fact]
         public void MfpLogIsWrittenOnlyWithTheSessionHeader()
         {
             var http = new HttpClient();

@@ -4,6 +4,7 @@ using DaltaRix.Managers;
 using DaltaRix.Models;
 using DaltaRix.Helpers;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Web;
 using System.Web.Mvc;
@@ -41,7 +42,8 @@ namespace DaltaRix.Controllers
             {
                 HttpPostedFileBase file = Request.Files[0];
                 string name = GetBareFileName(file.FileName);
-                if (string.IsNullOrEmpty(name))
+                // Only a scan in the configured file format is kept.
+                if (string.IsNullOrEmpty(name) || !Path.GetExtension(name).Equals("." + ConfigurationManager.AppSettings["File:format"], StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
@@ -71,6 +73,10 @@ namespace DaltaRix.Controllers
                 name = GetBareFileName(fileName);
                 string fileExtension = Path.GetExtension(name).TrimStart('.');
                 byte[] data = Helper.GetFile(name, "Inbox");
+                if (data.Length == 0)
+                {
+                    return HttpNotFound();
+                }
                 return File(new MemoryStream(data), "application/" + fileExtension);
             }
             catch (Exception ex)
