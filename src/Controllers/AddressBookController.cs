@@ -65,7 +65,7 @@ namespace DaltaRix.Controllers
                 {
                     var request = new AddressBook.Request
                     {
-                        AddressBookType = type,
+                        AddressBookType = (String)Session["AddrBookType"],
                         MaxResult = this._maxResult,
                         Page = page
                     };
