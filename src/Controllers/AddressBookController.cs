@@ -100,10 +100,10 @@ namespace DaltaRix.Controllers
                 // "Unauthorized" anywhere sends the user to login.
                 if (ex.Message.IndexOf("401", StringComparison.OrdinalIgnoreCase) >= 0 || ex.Message.IndexOf("Unauthorized", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    TempData["Message"] = new Tuple<String, String>("Your session has expired. Please log in again.", "error");
+                    TempData[Const.Message] = new Tuple<String, String>(Msg.SessionExpired, Const.Error);
                     return RedirectToAction("Index", "Login");
                 }
-                TempData["Message"] = new Tuple<String, String>("Unable to load address book. Please try again.", "error");
+                TempData[Const.Message] = new Tuple<String, String>(Msg.GenericError, Const.Error);
                 // On failure the view still gets an empty first page so it can render without null
                 // checks.
                 return View(new Record<AddressBookDto>
@@ -132,7 +132,7 @@ namespace DaltaRix.Controllers
             ViewBag.Search = search;
 
             // Used only to mark contacts already chosen; the session list is not changed here.
-            List<Recipient> recipients = (List<Recipient>)Session["Recipients"] ?? new List<Recipient>();
+            List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
             try
             {
                 // The domain endpoint filters both fax kinds in one AddressType value, while the
@@ -192,10 +192,10 @@ namespace DaltaRix.Controllers
                 _log.Error(ex);
                 if (ex.Message.IndexOf("401", StringComparison.OrdinalIgnoreCase) >= 0 || ex.Message.IndexOf("Unauthorized", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    TempData["Message"] = new Tuple<String, String>("Your session has expired. Please log in again.", "error");
+                    TempData[Const.Message] = new Tuple<String, String>(Msg.SessionExpired, Const.Error);
                     return RedirectToAction("Index", "Login");
                 }
-                TempData["Message"] = new Tuple<String, String>("Unable to load address book. Please try again.", "error");
+                TempData[Const.Message] = new Tuple<String, String>(Msg.GenericError, Const.Error);
                 return View(new Record<ContactDto>
                 {
                     Records = new List<ContactDto>(),
@@ -220,27 +220,27 @@ namespace DaltaRix.Controllers
                 Regex pattern = recipient.IsRawFax ? _rawFaxPattern : _cookedFaxPattern;
                 if (!pattern.IsMatch(recipient.Address))
                 {
-                    ModelState.AddModelError("Address", "Fax No. format is invalid.");
+                    ModelState.AddModelError("Address", Msg.FaxNoFormatInvalid);
                 }
             }
             if (!ModelState.IsValid)
             {
                 return View("AddRecipient", recipient);
             }
-            List<Recipient> recipients = (List<Recipient>)Session["Recipients"] ?? new List<Recipient>();
+            List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
             // Ad hoc entries get a fresh GUID so they never collide with address book contact IDs
             // and can be removed individually.
             recipient.Id = Guid.NewGuid().ToString();
             recipient.Company = recipient.Company ?? "";
             recipient.NotifyAddress = recipient.NotifyAddress ?? "";
             recipients.Add(recipient);
-            Session["Recipients"] = recipients;
+            Session[Const.Recipients] = recipients;
             return RedirectToAction("Recipients", "AddressBook");
         }
 
         public ActionResult Recipients(Int32 page = 1)
         {
-            List<Recipient> recipients = (List<Recipient>)Session["Recipients"] ?? new List<Recipient>();
+            List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
             Record<Recipient> recipientsRecord = new Record<Recipient>
             {
                 Records = recipients.Skip(this._maxResult * (page - 1)).Take(this._maxResult).ToList(),
@@ -258,14 +258,14 @@ namespace DaltaRix.Controllers
         [HttpPost]
         public ActionResult AddRecipient(List<ContactDto> contacts, Int32 page = 1, String intent = "done", String id = null, String search = "")
         {
-            List<Recipient> recipients = (List<Recipient>)Session["Recipients"] ?? new List<Recipient>();
+            List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
             // Only ticked rows count; a null post is treated as nothing selected.
             contacts = (contacts ?? new List<ContactDto>()).Where(c => c.IsChecked).ToList();
 
             // No contact selected and no candidate recipients
             if (intent == "done" && recipients.Count == 0 && contacts.Count == 0)
             {
-                TempData["Message"] = new Tuple<String, String>("Please select a recipient.", "error");
+                TempData[Const.Message] = new Tuple<String, String>(Msg.SelectRecp, Const.Error);
                 return RedirectToAction("Contacts", "AddressBook", new { id, page, search });
             }
 
@@ -290,7 +290,7 @@ namespace DaltaRix.Controllers
                 });
             }
 
-            Session["Recipients"] = recipients;
+            Session[Const.Recipients] = recipients;
 
             // "next" and "add" go back to the same contact page with its search, anything else
             // shows the recipient list.
@@ -306,21 +306,21 @@ namespace DaltaRix.Controllers
         {
             if (contacts == null || contacts.Length == 0)
             {
-                TempData["Message"] = new Tuple<String, String>("Please select a recipient.", "error");
+                TempData[Const.Message] = new Tuple<String, String>(Msg.SelectRecp, Const.Error);
                 return RedirectToAction("Recipients", "AddressBook");
             }
 
-            List<Recipient> recipients = (List<Recipient>)Session["Recipients"] ?? new List<Recipient>();
+            List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
             // Any matching ID is removed, whether from an address book or an ad hoc GUID.
             recipients.RemoveAll(r => contacts.Any(c => String.Equals(c, r.Id)));
             // Remove main recipient
             if (contacts.Contains("0"))
             {
-                var message = (HomeVM)Session["MsgDetails"] ?? new HomeVM();
+                var message = (HomeVM)Session[Const.MsgDetails] ?? new HomeVM();
                 message.MainRecipient = null;
-                Session["MsgDetails"] = message;
+                Session[Const.MsgDetails] = message;
             }
-            Session["Recipients"] = recipients;
+            Session[Const.Recipients] = recipients;
             return RedirectToAction("Recipients", "AddressBook");
         }
     }

@@ -20,7 +20,7 @@ namespace DaltaRix.Controllers
         [HttpPost]
         public ActionResult Add(String coverPage)
         {
-            List<Document> documents = (List<Document>)Session["Documents"] ?? new List<Document>();
+            List<Document> documents = (List<Document>)Session[Const.Documents] ?? new List<Document>();
             // Only one cover page is kept: any merged document is removed before the new one is
             // added.
             documents.RemoveAll(d => d.IsMerge);
@@ -32,8 +32,8 @@ namespace DaltaRix.Controllers
                 // replace it.
                 documents.Add(new Document { Name = coverPage, IsMerge = true });
             }
-            Session["Documents"] = documents;
-            TempData["Message"] = new Tuple<String, String>("A cover page is selected.", "info");
+            Session[Const.Documents] = documents;
+            TempData[Const.Message] = new Tuple<String, String>(Msg.CoverPageAdded, Const.Info);
             return RedirectToAction("Index", "Home");
         }
     }

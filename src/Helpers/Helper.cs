@@ -1,3 +1,4 @@
+using DaltaRix.Constants;
 using log4net;
 using Newtonsoft.Json;
 using System;
@@ -16,7 +17,7 @@ namespace DaltaRix.Helpers
     public static class Helper
     {
         private static readonly ILog _log = LogManager.GetLogger(typeof(Helper));
-        private static readonly string _directory = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, "Temp");
+        private static readonly string _directory = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, GARTEVIO.FolderPath);
 
         public static string FormatDate(string date)
         {
@@ -51,12 +52,12 @@ namespace DaltaRix.Helpers
         {
             var session = HttpContext.Current.Session;
 
-            session["MessageInfo"] = null;
-            session["MsgDetails"] = null;
-            session["FaxOptions"] = null;
-            session["Documents"] = null;
-            session["Recipients"] = null;
-            session["FileName"] = null;
+            session[Const.MessageInfo] = null;
+            session[Const.MsgDetails] = null;
+            session[Const.FaxOptions] = null;
+            session[Const.Documents] = null;
+            session[Const.Recipients] = null;
+            session[MFP.FileName] = null;
         }
 
         #region UploadFile To/From Temp folder

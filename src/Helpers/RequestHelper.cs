@@ -33,7 +33,7 @@ namespace DaltaRix.Helpers
                 {
                     // A missing session token still sends the header, as "Bearer " with nothing
                     // after it.
-                    request.AddHeader("Authorization", "Bearer " + HttpContext.Current.Session["Token"]?.ToString());
+                    request.AddHeader("Authorization", "Bearer " + HttpContext.Current.Session[Const.Token]?.ToString());
                 }
 
                 if (headers != null)
@@ -89,7 +89,7 @@ namespace DaltaRix.Helpers
                 // to sign in again.
                 if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    HttpContext.Current.Session["Token"] = null;
+                    HttpContext.Current.Session[Const.Token] = null;
                     throw new UnauthorizedAccessException(response.StatusDescription);
                 }
 
@@ -147,7 +147,7 @@ namespace DaltaRix.Helpers
                 var client = new RestClient(_gartevioApi);
 
                 IRestRequest request = new RestRequest(api.Url)
-                    .AddHeader("Authorization", "Bearer " + HttpContext.Current.Session["Token"]?.ToString())
+                    .AddHeader("Authorization", "Bearer " + HttpContext.Current.Session[Const.Token]?.ToString())
                     .AddFileBytes("myFile", file.FileBytes, "myFile." + format, "application/x-gzip");
 
                 var response = client.Execute(request, api.Method);
