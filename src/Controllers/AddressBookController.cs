@@ -58,10 +58,9 @@ namespace DaltaRix.Controllers
                 // choice.
                 Session["AddrBookType"] = type;
             }
-            var supportDomainAddressBook = Boolean.TryParse(ConfigurationManager.AppSettings["SupportDomainAddressBook"], out var result) && result;
             try
             {
-                if (supportDomainAddressBook)
+                if (this._isSupportDomainAddressBookEnabled)
                 {
                     var request = new AddressBook.Request
                     {

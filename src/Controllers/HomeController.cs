@@ -34,10 +34,7 @@ namespace DaltaRix.Controllers
 		[HttpPost]
 		public ActionResult Save(HomeVM home)
 		{
-			HomeVM msgInfo = (HomeVM)Session[Const.MsgDetails] ?? new HomeVM();
 			List<Recipient> recipients = (List<Recipient>)Session[Const.Recipients] ?? new List<Recipient>();
-
-			msgInfo = home;
 
 			var recipientMain = recipients.Where(x=>x.Id.Equals("0")).FirstOrDefault();
 			if(recipientMain != null)
@@ -56,7 +53,7 @@ namespace DaltaRix.Controllers
 			}
 
 			Session[Const.Recipients] = recipients;
-			Session[Const.MsgDetails] = msgInfo;
+			Session[Const.MsgDetails] = home;
 
             if (home.IsSend)
             {

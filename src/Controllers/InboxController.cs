@@ -80,9 +80,7 @@ namespace DaltaRix.Controllers
                     DownloadType = format?.ToUpper(),
                 };
                 var res = RequestHelper.Execute_GARTEVIO<IRestResponse>(GARTEVIO.URL.MessageDownload, request, false);
-                var msg = Helper.UploadFile(msgId + "." + format, res.RawBytes, "Inbox");
-
-                return msg;
+                return Helper.UploadFile(msgId + "." + format, res.RawBytes, "Inbox");
             }
             catch (Exception ex)
             {
